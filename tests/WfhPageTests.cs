@@ -7,6 +7,15 @@ public class WfhPageTests
     static Dictionary<string, string> Target(string code, int empId) =>
         new() { ["txt_EmployeeId"] = code, ["txt_Name"] = "Test " + code, ["hdnEmployeeId"] = empId.ToString() };
 
+    /// <summary>Signs in a new employee of a company of their own, with its clubbed-day limit and approval setting.</summary>
+    static Browser SignInNew(int id, string code, int limit = 0, string? clubbedDay = null, int wfhApproval = 0)
+    {
+        Db.Company(id, limit, wfhApproval);
+        Db.Employee(id, code, company: id);
+        if (clubbedDay != null) Db.ClubbedDay(id, code, clubbedDay);
+        return Browser.SignIn(code);
+    }
+
     [Fact]
     public void OpenPage_ShowsTheLabelsForTheSignedInEmployee()
     {
@@ -42,12 +51,9 @@ public class WfhPageTests
     [Fact]
     public void Preview_ShowsTheWarningWhenTheRangePassesTheAnnualLimit()
     {
-        Db.Company(2, limit: 1);
-        Db.Employee(111, "PRV001", company: 2);
-        Db.ClubbedDay(111, "PRV001", "2027-02-05");
-        var browser = Browser.SignIn("PRV001");
+        var browser = SignInNew(111, "PRV001", limit: 1, clubbedDay: "2027-02-05");
         Assert.True(browser.Preview("05/03/2027"));
-        Assert.Contains("clubbed WFH days for the year to 2, above the annual limit of 1", browser.Html);
+        Assert.Contains("clubbed WFH days of the year to 2, above the annual limit of 1", browser.Html);
         Assert.False(browser.Preview("10/03/2027"));
         Assert.Equal("Please enter valid dates: To Date cannot be before From Date.", browser.Wfh("btn_CheckLimit", "10/03/2027", "09/03/2027"));
         Assert.Equal("0", Db.Row("SELECT COUNT(*) FROM WFH WHERE Employee_Code = 'PRV001' AND FromDate > '2027-03-01'"));
@@ -56,21 +62,18 @@ public class WfhPageTests
     [Fact]
     public void Clubbing_CountsDaysBesideWeekendsHolidaysAndLeaveWithinTheYearPeriod()
     {
-        Db.Company(3, limit: 1);
-        Db.Employee(112, "PRV002", company: 3);
-        Db.ClubbedDay(112, "PRV002", "2026-06-05");
-        var browser = Browser.SignIn("PRV002");
+        var browser = SignInNew(112, "PRV002", limit: 1, clubbedDay: "2026-06-05");
         Assert.False(browser.Preview("05/03/2027")); // the clubbed day of 2026 counts in its own year only
         Db.ClubbedDay(112, "PRV002", "2027-02-05");
         Assert.True(browser.Preview("05/03/2027")); // Friday
         Assert.False(browser.Preview("10/03/2027"));
-        Db.Row("INSERT INTO Holiday VALUES(3, '2027-03-11')");
+        Db.Row("INSERT INTO Holiday VALUES(112, '2027-03-11')");
         Assert.True(browser.Preview("10/03/2027"));
         Db.Row("INSERT INTO LeaveApplication VALUES('PRV002', '2027-03-16', '2027-03-16', 'First Half', 'Second Half', 'Rejected')");
         Assert.False(browser.Preview("17/03/2027"));
         Db.Row("UPDATE LeaveApplication SET Status = 'Approved' WHERE Employee_Code = 'PRV002'");
         Assert.True(browser.Preview("17/03/2027"));
-        Db.Company(3, limit: 0);
+        Db.Company(112, limit: 0);
         Assert.False(browser.Preview("05/03/2027"));
     }
 
@@ -107,9 +110,7 @@ public class WfhPageTests
     [Fact]
     public void Submit_RefusesDaysTakenByWfhProLeavePermissionOrManualEntry()
     {
-        Db.Company(7, limit: 0);
-        Db.Employee(123, "SUB003", company: 7);
-        var browser = Browser.SignIn("SUB003");
+        var browser = SignInNew(123, "SUB003");
         const string wfh = "WFH cannot be applied - a WFH entry already exists in this date range.";
         Assert.Equal(Saved, browser.Wfh("btn_Submit", "01/03/2027", "01/03/2027", sessionFrom: "First Half"));
         Assert.Equal(wfh, browser.Wfh("btn_Submit", "01/03/2027", "01/03/2027", sessionFrom: "First Half"));
@@ -138,10 +139,7 @@ public class WfhPageTests
     [Fact]
     public void Submit_OverTheLimitWaitsForTheAcknowledgementAndIsForwarded()
     {
-        Db.Company(4, limit: 1);
-        Db.Employee(124, "SUB004", company: 4);
-        Db.ClubbedDay(124, "SUB004", "2027-02-05");
-        var browser = Browser.SignIn("SUB004");
+        var browser = SignInNew(124, "SUB004", limit: 1, clubbedDay: "2027-02-05");
         Assert.Equal("Please acknowledge the annual clubbing limit warning before submitting.", browser.Wfh("btn_Submit", "05/03/2027", "05/03/2027"));
         Assert.Equal(Saved, browser.Wfh("btn_Submit", "05/03/2027", "05/03/2027", ack: true));
         Assert.Equal("Forwarded|1", Db.Row("SELECT Status, IsClubbed FROM WFH JOIN WFHDetail USING (WFH_ID) WHERE Employee_Code = 'SUB004' AND WFH_Date = '2027-03-05'"));
@@ -165,10 +163,7 @@ public class WfhPageTests
     [Fact]
     public void Mail_PendingRequestGoesToTheManagerWithTheLinkAndOverLimitToTheSanctionAuthority()
     {
-        Db.Company(5, limit: 1, wfhApproval: 1);
-        Db.Employee(132, "MAL002", company: 5);
-        Db.ClubbedDay(132, "MAL002", "2027-02-05");
-        Browser.SignIn("MAL002").Wfh("btn_Submit", "05/03/2027", "05/03/2027", sessionFrom: "First Half", ack: true);
+        SignInNew(132, "MAL002", limit: 1, clubbedDay: "2027-02-05", wfhApproval: 1).Wfh("btn_Submit", "05/03/2027", "05/03/2027", sessionFrom: "First Half", ack: true);
         string id = Db.Row("SELECT WFH_ID || '|' || Status FROM WFH WHERE Employee_Code = 'MAL002' AND FromDate = '2027-03-05'");
         Assert.EndsWith("|Pending", id);
         var mails = Db.Mails("MAL002");

@@ -83,7 +83,7 @@ public class WFHEventData
             if (limit > 0 && used > limit)
             {
                 result.WarningGenerated = true;
-                result.WarningMessage = "This request takes your clubbed WFH days for the year to " + used + ", above the annual limit of " + limit + ".";
+                result.WarningMessage = "This request takes the clubbed WFH days of the year to " + used + ", above the annual limit of " + limit + ".";
             }
         }
         return result;

@@ -1,7 +1,7 @@
-<%@ Page Language="C#" %>
-<%@ Import Namespace="System.Data" %>
 <%-- Stand-in for SOLVILIX's sign-in, which is not part of this code: an employee code signs in, with no password.
      It sets every session key the WFH page reads, from the employee, the user group and web.config's appSettings. --%>
+<%@ Page Language="C#" %>
+<%@ Import Namespace="System.Data" %>
 <script runat="server">
     protected void btn_SignIn_Click(object sender, EventArgs e)
     {
