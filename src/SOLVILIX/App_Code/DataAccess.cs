@@ -48,19 +48,14 @@ public class DataAccess
         }
     }
 
-    public static DataSet Fill(SqliteConnection con, SqliteTransaction tran, string sql, params object[] args)
+    public static DataSet Fill(string sql, params object[] args)
     {
-        return Run(con, tran, sql, args, cmd =>
+        return Run(null, null, sql, args, cmd =>
         {
             DataSet ds = new DataSet();
             new SqliteDataAdapter(cmd).Fill(ds);
             return ds;
         });
-    }
-
-    public static DataSet Fill(string sql, params object[] args)
-    {
-        return Fill(null, null, sql, args);
     }
 
     public static object Scalar(SqliteConnection con, SqliteTransaction tran, string sql, params object[] args)
