@@ -193,7 +193,7 @@ public class WfhPageTests
     }
 
     [Fact]
-    public void OnBehalf_RefusesIneligibleEmployeesAndTakesTheStatusFromTheSubmitter()
+    public void OnBehalf_RefusesIneligibleEmployeesOrIndividualUsersAndTakesTheStatusFromTheSubmitter()
     {
         Db.Company(6, limit: 0, wfhApproval: 1);
         Db.Employee(142, "OBH002", company: 6, eligible: 0);
@@ -204,5 +204,10 @@ public class WfhPageTests
         Browser.SignIn("ADM001").Wfh("btn_Submit", "03/03/2027", "03/03/2027", more: Target("OBH003", 143));
         Assert.Equal("Approved,Forwarded,Pending|3,2,1", Db.Row("SELECT group_concat(Status), group_concat(CreatedBy) FROM (SELECT * FROM WFH WHERE Employee_Code = 'OBH003' ORDER BY FromDate)"));
         Assert.Equal("0", Db.Row("SELECT COUNT(*) FROM WFH WHERE Employee_Code = 'OBH002'"));
+        Browser.SignIn("ADM001").Wfh("btn_Submit", "04/03/2027", "04/03/2027", more: Target("OBH003", 142));
+        Assert.Equal("143", Db.Row("SELECT Emp_Id FROM WFH WHERE Employee_Code = 'OBH003' AND FromDate = '2027-03-04'"));
+        Db.Employee(144, "OBH004", company: 6);
+        Assert.Equal(Saved, Browser.SignIn("OBH004").Wfh("btn_Submit", "05/03/2027", "05/03/2027", more: new() { ["hdnEmployeeId"] = "143" }));
+        Assert.Equal("OBH004|144", Db.Row("SELECT Employee_Code, Emp_Id FROM WFH WHERE Employee_Code LIKE 'OBH00_' AND FromDate = '2027-03-05'"));
     }
 }

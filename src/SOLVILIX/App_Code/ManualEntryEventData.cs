@@ -13,7 +13,7 @@ public class ManualEntryEventData
         return DataAccess.Fill("SELECT CASE WHEN Leave_FromDate = @p1 THEN Leave_SessionFrom ELSE 'First Half' END AS Leave_SessionFrom,"
             + " CASE WHEN Leave_ToDate = @p1 THEN Leave_SessionTo ELSE 'Second Half' END AS Leave_SessionTo FROM LeaveApplication"
             + " WHERE Employee_Code = @p0 AND @p1 BETWEEN Leave_FromDate AND Leave_ToDate AND " + DataAccess.Live,
-            empCode, DataAccess.Day(DateTime.ParseExact(date, "MM/dd/yyyy", CultureInfo.CurrentCulture))).Tables[0];
+            empCode, DataAccess.Day(DateTime.ParseExact(date, "MM/dd/yyyy", CultureInfo.InvariantCulture))).Tables[0];
     }
 
     public DataSet SelectShiftIdforOnduty(string empCode, string year, string month, string day)

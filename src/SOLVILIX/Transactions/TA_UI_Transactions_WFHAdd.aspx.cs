@@ -18,6 +18,7 @@ public partial class Transactions_TA_UI_Transactions_WFHAdd : Base.BasePage, Sys
     private string gstrEmployeeCodeId;
     private string gstrDateFormat;
     private string gstrUserGroupName;
+    private bool canRaiseForOthers;
 
     private WFHEventData objWFH = new WFHEventData();
     private WFHEligibilityEventData objEligibility = new WFHEligibilityEventData();
@@ -45,7 +46,7 @@ public partial class Transactions_TA_UI_Transactions_WFHAdd : Base.BasePage, Sys
             objCommon.menu("WFH", "339");
         }
 
-        bool canRaiseForOthers = gstrUserGroupName == "SuperAdmin" || Convert.ToString(Session["IndividualUsers"]) != "True";
+        canRaiseForOthers = gstrUserGroupName == "SuperAdmin" || Convert.ToString(Session["IndividualUsers"]) != "True";
         if (!canRaiseForOthers)
         {
             trEmployeeID.Visible = false;
@@ -71,10 +72,11 @@ public partial class Transactions_TA_UI_Transactions_WFHAdd : Base.BasePage, Sys
         targetEmpId = gintUserId;
         targetEmpCode = gstrEmployeeCodeId;
         int tmpId;
-        if (int.TryParse(hdnEmployeeId.Value, out tmpId) && tmpId > 0 && !string.IsNullOrEmpty(txt_EmployeeId.Text.Trim()))
+        if (canRaiseForOthers && int.TryParse(hdnEmployeeId.Value, out tmpId) && tmpId > 0 && !string.IsNullOrEmpty(txt_EmployeeId.Text.Trim()))
         {
-            targetEmpId = tmpId;
             targetEmpCode = txt_EmployeeId.Text.Trim();
+            DataSet dsEmp = objEligibility.SelectEmployees(targetEmpCode, string.Empty, 0);
+            targetEmpId = dsEmp.Tables[0].Rows.Count > 0 ? Convert.ToInt32(dsEmp.Tables[0].Rows[0]["Emp_Id"]) : 0;
         }
     }
     private void LoadStrings(CultureInfo ci)
@@ -369,7 +371,7 @@ public partial class Transactions_TA_UI_Transactions_WFHAdd : Base.BasePage, Sys
         // Check 1 -- an overlapping Leave on any applied date.
         foreach (KeyValuePair<DateTime, string> ds in dateSessions)
         {
-            DataTable dtLeave = objManualEntry.CheckLeaveForOnDuty(Convert.ToDateTime(ds.Key).ToString("MM/dd/yyyy"), targetEmpCode);
+            DataTable dtLeave = objManualEntry.CheckLeaveForOnDuty(Convert.ToDateTime(ds.Key).ToString("MM/dd/yyyy", CultureInfo.InvariantCulture), targetEmpCode);
             if (dtLeave != null && dtLeave.Rows.Count > 0)
             {
                 string leaveFrom = Convert.ToString(dtLeave.Rows[0]["Leave_SessionFrom"]);
