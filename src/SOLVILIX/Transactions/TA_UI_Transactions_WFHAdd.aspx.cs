@@ -368,10 +368,10 @@ public partial class Transactions_TA_UI_Transactions_WFHAdd : Base.BasePage, Sys
             return;
         }
 
-        // Check 1 -- an overlapping Leave on any applied date.
+        // An overlapping Leave on any applied date.
         foreach (KeyValuePair<DateTime, string> ds in dateSessions)
         {
-            DataTable dtLeave = objManualEntry.CheckLeaveForOnDuty(Convert.ToDateTime(ds.Key).ToString("MM/dd/yyyy", CultureInfo.InvariantCulture), targetEmpCode);
+            DataTable dtLeave = objManualEntry.CheckLeaveForOnDuty(ds.Key.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture), targetEmpCode);
             if (dtLeave != null && dtLeave.Rows.Count > 0)
             {
                 string leaveFrom = Convert.ToString(dtLeave.Rows[0]["Leave_SessionFrom"]);
@@ -388,7 +388,7 @@ public partial class Transactions_TA_UI_Transactions_WFHAdd : Base.BasePage, Sys
                 }
             }
 
-            // Check 2 -- an existing Permission or a Manual Time Entry within the day's shift times.
+            // An existing Permission or a Manual Time Entry within the day's shift times.
             DataSet dsShift = objManualEntry.SelectShiftIdforOnduty(targetEmpCode, ds.Key.Year.ToString(), ds.Key.Month.ToString(), ds.Key.Day.ToString());
             if (dsShift != null && dsShift.Tables.Count > 0 && dsShift.Tables[0].Rows.Count > 0 && dsShift.Tables[0].Rows[0]["ShiftId"] != DBNull.Value)
             {
