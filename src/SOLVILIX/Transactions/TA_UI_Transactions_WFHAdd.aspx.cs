@@ -378,8 +378,8 @@ public partial class Transactions_TA_UI_Transactions_WFHAdd : Base.BasePage, Sys
                 string leaveTo = Convert.ToString(dtLeave.Rows[0]["Leave_SessionTo"]);
                 if (leaveFrom != "NoLeave")
                 {
-                    bool leaveWholeDay = leaveFrom == leaveTo;
-                    bool overlapsWFH = ds.Value == "Full Day" || !leaveWholeDay || string.Equals(leaveFrom, ds.Value, StringComparison.OrdinalIgnoreCase);
+                    bool leaveHalfDay = leaveFrom == leaveTo;
+                    bool overlapsWFH = ds.Value == "Full Day" || !leaveHalfDay || string.Equals(leaveFrom, ds.Value, StringComparison.OrdinalIgnoreCase);
                     if (overlapsWFH)
                     {
                         ScriptManager.RegisterStartupScript(this, GetType(), "Alert", "alert('WFH cannot be applied - a Leave already exists on " + ds.Key.ToString(gstrDateFormat) + ".');", true);
